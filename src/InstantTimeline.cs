@@ -169,6 +169,10 @@ namespace TimelineIntegration
 
 		public void Dispose()
 		{
+			if (_instance != null)
+			{
+				UnityEngine.Object.Destroy(_instance);
+			}
 		}
 	}
 

@@ -64,7 +64,7 @@ namespace UnityEngine.Playables
 			{
 				if (at > evaluated && at <= time)
 				{
-					foreach (var receiver in gameObject.components.ToArray())
+					foreach (var receiver in gameObject.components)
 					{
 						(receiver as INotificationReceiver)?.OnNotify(new Playable(), notification, null);
 					}

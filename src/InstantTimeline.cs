@@ -18,7 +18,7 @@ namespace TimelineIntegration
 		public bool CompleteOnCancel { get; set; } = true;
 
 		private GameObject _instance;
-		private double _cache = 0;
+		private double _pausedTime = 0;
 
 		public PlayableAsset PlayableAsset { get; private set; }	// 再生するタイムラインデータ
 		public PlayableDirector Director { get; private set; }
@@ -121,7 +121,7 @@ namespace TimelineIntegration
 		{
 			Status = TimelineStatus.Paused;
 			// Stop resets the playhead, so the position has to be saved before it.
-			_cache = Director.time;
+			_pausedTime = Director.time;
 			Director.Stop();
 		}
 
@@ -131,7 +131,7 @@ namespace TimelineIntegration
 			Status = TimelineStatus.Running;
 			Director.Play();
 			// Play after Stop starts from the beginning, so the saved time is restored after it.
-			Director.time = _cache;
+			Director.time = _pausedTime;
 		}
 
 		async UniTask<bool> WaitForComplete(CancellationToken token)

@@ -154,7 +154,7 @@ namespace TimelineIntegration
 			{
 				case DirectorWrapMode.None:
 					// PlayableState == 再生中でない場合
-					return Director.state != UnityEngine.Playables.PlayState.Playing && Status != TimelineStatus.Paused;
+					return Director.state != PlayState.Playing && Status != TimelineStatus.Paused;
 				case DirectorWrapMode.Hold:
 					// 持続時間でピタリと止まる場合があるので持続時間以上になった場合は再生完了とみなす
 					return (Director.time >= Director.duration) && Status != TimelineStatus.Paused;

@@ -137,10 +137,7 @@ namespace TimelineIntegration
 		async UniTask<bool> WaitForComplete(CancellationToken token)
 		{
 			// Checked once per Update, so completion is seen up to one frame late.
-			return await UniTask.WaitUntil(() =>
-			{
-				return Completed();
-			}, PlayerLoopTiming.Update, token).SuppressCancellationThrow();
+			return await UniTask.WaitUntil(Completed, PlayerLoopTiming.Update, token).SuppressCancellationThrow();
 		}
 
 		bool Completed()
